@@ -1,8 +1,8 @@
 // A stand-in for the back-end service, which can't be had here. It creates the shared memory
 // named on its command line (default KGIWEBSM) as the file /dev/shm/NAME, with the layout that
-// stubs/IPCShareMemory/IPCShareMemory.cs describes, and answers every request until it is
-// stopped by Ctrl-C or kill, and then removes the file. Its reply is the request's own TKGIHeader with the error
-// code "0000", followed by the request's DataLen payload bytes: an echo.
+// stubs/IPCShareMemory/IPCShareMemory.cs describes, and answers every request until Ctrl-C or
+// kill stops it; then it removes the file. Its reply is the request's own TKGIHeader with the
+// error code "0000", followed by the request's DataLen payload bytes: an echo.
 using System;
 using System.IO;
 using System.IO.MemoryMappedFiles;
