@@ -83,10 +83,9 @@ namespace SydaTix
                             }
                             else if (ustrLine.IndexOf("=") != -1) //is key and value
                             {
-                                // The line is split on every '='. Only the first two parts are
-                                // kept, so "k=a=b" stores "a". "k=" stores an empty value, which
-                                // AddItem accepts.
-                                String[] ustrKeyValue = ustrLine.Split(new Char[] { '=' });
+                                // The line is split on its first '=' only, so "k=a=b" stores
+                                // "a=b". "k=" stores an empty value, which AddItem accepts.
+                                String[] ustrKeyValue = ustrLine.Split(new Char[] { '=' }, 2);
 
                                 // Keys that come before any [segment] line go under
                                 // DEFAULT_SEGMENT.
@@ -380,9 +379,8 @@ namespace SydaTix
                 ustrOutData = Read(ustrAFileName);
 
 
-                // Splits only on Environment.NewLine ("\r\n" on Windows). A file with bare "\n"
-                // endings becomes one line, and then any '=' inside it decides how it parses.
-                ustrRowData = ustrOutData.Split(new String[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+                // Splits on "\r\n" and on bare "\n", whatever Environment.NewLine is.
+                ustrRowData = ustrOutData.Split(new String[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
             }
             catch (Exception exp)
@@ -405,9 +403,9 @@ namespace SydaTix
                 arybytContents = new Byte[BUFFER_SIZE];
                 mstContent = new MemoryStream();
 
-                // FileMode.Open with the default access asks for read/write access. A read-only
-                // file therefore fails to open here.
-                fskRead = new FileStream(ustrAFileName, FileMode.Open);
+                // Read access only, so a read-only file, or one another process has open for
+                // reading, can be read.
+                fskRead = new FileStream(ustrAFileName, FileMode.Open, FileAccess.Read);
 
                 // Copies in 4096-byte chunks and decodes only once the whole file is read. That
                 // way a multi-byte character split at a chunk boundary still decodes correctly.

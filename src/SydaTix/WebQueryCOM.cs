@@ -93,6 +93,10 @@ namespace SydaTix
 
             Byte[] arybytReply = null;
 
+            // Cleared first, so a failed call leaves no earlier reply behind.
+            arybytFReplyData = null;
+            ushiFResultNo = 1;
+
             try
             {
                 recHeader = new TKGIHeader();
@@ -185,7 +189,6 @@ namespace SydaTix
                 objIPCSM.Open(ustrFMainSMName);
 
                 // If the named memory cannot be mapped, this is logged and false is returned.
-                // ReplyData and ResultNo keep their previous values.
                 if (objIPCSM.IsMapping)
                 {
                     blyResult = objIPCSM.WriteData(mmsInData.ToArray(), ref arybytReply);
@@ -309,7 +312,7 @@ namespace SydaTix
 
         private Byte[] GetUniqueKey()
         {
-            Guid guid = new Guid();
+            Guid guid = Guid.NewGuid();
             return guid.ToByteArray();
         }
         
@@ -407,17 +410,25 @@ namespace SydaTix
         /// </summary>
         public void WriteEventLog(String ustrAComName, String ustrAExcetion, EventLogEntryType type = EventLogEntryType.Error)
         {
+            EventLog myLog = null;
+
             try
             {
-                EventLog myLog = new EventLog("Application");
+                myLog = new EventLog("Application");
                 myLog.Source = ustrAComName;
                 myLog.WriteEntry(ustrAExcetion, type, 9001);
-                myLog.Close();
-                myLog.Dispose();
-                myLog = null;
             }
             catch
             {
+            }
+            finally
+            {
+                if (myLog != null)
+                {
+                    myLog.Close();
+                    myLog.Dispose();
+                    myLog = null;
+                }
             }
         }
 

@@ -36,7 +36,7 @@ namespace BackEnd.Tests
 
         private INIFileReader ReadSample()
         {
-            INIFileReader objReader = new INIFileReader(WriteBIG5("# 設定檔", "name=首頁", "[server]", "mode=正式", "port = 8080", "[client]", "name=客戶端"));
+            INIFileReader objReader = new INIFileReader(WriteBIG5("# 設定檔", "name=首頁", "conn=Server=db;Key=YQ==", "[server]", "mode=正式", "port = 8080", "[client]", "name=客戶端"));
             objReader.ReadFromFile();
             return objReader;
         }
@@ -49,6 +49,19 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "SERVER/mode=正式", "SERVER/port=8080" }, Texts(objReader.GetItems("SERVER", null)));
             Assert.Equal(new[] { "SERVER/port=8080" }, Texts(objReader.GetItems("SERVER", "port")));
             Assert.Equal(new[] { "CLIENT/name=客戶端", "DEFAULT/name=首頁" }, Texts(objReader.GetItems(null, "name")));
+            Assert.Equal(new[] { "DEFAULT/conn=Server=db;Key=YQ==" }, Texts(objReader.GetItems("DEFAULT", "conn")));
+        }
+
+        [Fact]
+        public void ReadFromFile_FileOpenForReadingElsewhere_IsRead()
+        {
+            INIFileReader objReader = new INIFileReader(WriteBIG5("k=v"));
+
+            using (new FileStream(objReader.FilePath, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                objReader.ReadFromFile();
+            }
+            Assert.Equal(new[] { "DEFAULT/k=v" }, Texts(objReader.GetItems("DEFAULT", "k")));
         }
 
         [Fact]
@@ -70,6 +83,7 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "CLIENT/lang=中文" }, Texts(objCopy.GetItems("CLIENT", null)));
             Assert.Empty(objCopy.GetItems("EXTRA", null));
             Assert.Empty(objCopy.GetItems(null, "name"));
+            Assert.Equal(new[] { "DEFAULT/conn=Server=db;Key=YQ==" }, Texts(objCopy.GetItems("DEFAULT", "conn")));
 
             INIFileReader objOriginal = new INIFileReader(ustrOriginal);
             objOriginal.ReadFromFile();

@@ -71,14 +71,14 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void WriteVariantWaitFor_NoShareMemory_FailsAndKeepsTheLastReply()
+        public void WriteVariantWaitFor_NoShareMemory_FailsAndClearsTheLastReply()
         {
             WebQueryCOM objQuery = RoundTrip(new byte[] { 1, 2 });
             objQuery.MainSMName = "KGIWEBSM_NONE_" + Process.GetCurrentProcess().Id;
 
             Assert.False(Send(objQuery, new byte[0]));
-            Assert.Equal(new byte[] { 1, 2 }, objQuery.ReplyData);
-            Assert.Equal(0, objQuery.ResultNo);
+            Assert.Null(objQuery.ReplyData);
+            Assert.Equal(1, objQuery.ResultNo);
         }
 
         [Fact]
