@@ -76,7 +76,6 @@ namespace SydaTix
                                        , Object objAAccount, String ustrAPwd, object objAData)
         {
             Byte[] arybytData = null;
-            Byte[] arybytAccount = null;
 
             bool blyResult = false;
 
@@ -143,9 +142,7 @@ namespace SydaTix
                 // as an empty string.
                 if (objAAccount != null && !"".Equals(objAAccount))
                 {
-                    arybytAccount = (Byte[])objAAccount;
-
-                    recHeader.arychrAcno.abyByte = arybytAccount;
+                    recHeader.arychrAcno.abyByte = (Byte[])objAAccount;
                 }
                 if (ustrAPwd != null)
                 {
@@ -159,18 +156,18 @@ namespace SydaTix
                 recHeader.arychrErrorCode.abyByte = encFBIG5.GetBytes(FillBreakChar("", Marshal.SizeOf(recHeader.arychrErrorCode)));
                 recHeader.arychrGUID.abyByte = encFBIG5.GetBytes(FillBreakChar("", Marshal.SizeOf(recHeader.arychrGUID)));
                 recHeader.arychrReserve.abyByte = encFBIG5.GetBytes(FillBreakChar("", Marshal.SizeOf(recHeader.arychrReserve)));
-                recHeader.ubytPermission = Convert.ToByte(0);
+                recHeader.ubytPermission = 0;
 
                 //Date
-                recHeader.recDateTime.struDate.ushtYear = Convert.ToUInt16(0);
-                recHeader.recDateTime.struDate.bytMon = Convert.ToByte(0);
-                recHeader.recDateTime.struDate.bytDay = Convert.ToByte(0);
+                recHeader.recDateTime.struDate.ushtYear = 0;
+                recHeader.recDateTime.struDate.bytMon = 0;
+                recHeader.recDateTime.struDate.bytDay = 0;
 
                 //Time						
-                recHeader.recDateTime.struTime.bytHour = Convert.ToByte(0);
-                recHeader.recDateTime.struTime.bytMin = Convert.ToByte(0);
-                recHeader.recDateTime.struTime.bytSec = Convert.ToByte(0);
-                recHeader.recDateTime.struTime.ushtMSec = Convert.ToUInt16(0);
+                recHeader.recDateTime.struTime.bytHour = 0;
+                recHeader.recDateTime.struTime.bytMin = 0;
+                recHeader.recDateTime.struTime.bytSec = 0;
+                recHeader.recDateTime.struTime.ushtMSec = 0;
 
                 // The header is written first and the payload after it, so the receiver can read
                 // the fixed-size header and then DataLen bytes.
@@ -312,8 +309,7 @@ namespace SydaTix
 
         private Byte[] GetUniqueKey()
         {
-            Guid guid = Guid.NewGuid();
-            return guid.ToByteArray();
+            return Guid.NewGuid().ToByteArray();
         }
         
         /// <summary>
@@ -348,7 +344,7 @@ namespace SydaTix
                     }
                     else
                     {
-                        arybytResult[intI] = Convert.ToByte('\0');
+                        arybytResult[intI] = 0;
                     }
                 }
             }
@@ -365,7 +361,7 @@ namespace SydaTix
             byte returnValue;
             if (!byte.TryParse(stringToConvert, out returnValue))
             {
-                returnValue = Convert.ToByte(0);
+                returnValue = 0;
             }
 
             return returnValue;
@@ -436,12 +432,12 @@ namespace SydaTix
         /// XOR of all bytes. For example {0x01, 0x03} gives 0x02, and an empty array gives 0. A
         /// null array throws.
         /// </summary>
-        public Byte getCheckSum(Byte[] arybytADate)
+        public Byte getCheckSum(Byte[] arybytAData)
         {
-            Byte bytCheckSum = Convert.ToByte(0);
-            for (int intI = 0; intI < arybytADate.Length; intI++)
+            Byte bytCheckSum = 0;
+            for (int intI = 0; intI < arybytAData.Length; intI++)
             {
-                bytCheckSum = (Byte)(Convert.ToInt32(bytCheckSum) ^ Convert.ToInt32(arybytADate[intI]));
+                bytCheckSum = (Byte)(bytCheckSum ^ arybytAData[intI]);
             }
             return bytCheckSum;
         }
