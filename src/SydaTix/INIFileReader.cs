@@ -343,10 +343,7 @@ namespace SydaTix
                 {
                     foreach (KeyValuePair<String, Dictionary<String, String>> kvpSegment in dctFFileContent)
                     {
-                        String ustrSegment = null;
                         Dictionary<String, String> dctKeyValue = null;
-
-                        ustrSegment = kvpSegment.Key;
 
                         dctKeyValue = kvpSegment.Value;
 
@@ -479,7 +476,7 @@ namespace SydaTix
     {
         private string ustrRSegment;
         private string ustrRKey;
-        private string utrRValue;
+        private string ustrRValue;
 
         public INIFileItem()
         { 
@@ -489,7 +486,7 @@ namespace SydaTix
         {
             ustrRSegment = ustrASegment;
             ustrRKey = ustrAKey;
-            utrRValue = ustrAValue;
+            ustrRValue = ustrAValue;
         }
 
         public String Segment
@@ -506,8 +503,8 @@ namespace SydaTix
 
         public String Value
         {
-            get { return utrRValue; }
-            set { utrRValue = value; }
+            get { return ustrRValue; }
+            set { ustrRValue = value; }
         }
     }
 }
